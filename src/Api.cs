@@ -10,13 +10,10 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using NorvoNia.Converter;
-using NorvoNia.Crm.Adapters;
 using NorvoNia.Crm.Models;
-using NorvoNia.Exceptions;
 using NorvoNia.Model;
-using NorvoNia.UI;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using TranslationByMarkupExtension;
 
 namespace NorvoNia

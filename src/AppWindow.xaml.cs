@@ -6,11 +6,9 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
-using NorvoNia.Api.Requests;
-using NorvoNia.Api;
+using static NorvoNia.Api;
 using NorvoNia.Crm;
 using NorvoNia.Crm.Models;
-using NorvoNia.ProtectionModules;
 using NorvoNia.Properties;
 
 namespace NorvoNia

@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
-using NorvoNia.Api;
+using static NorvoNia.Api;
 using NorvoNia.Logging;
 
 namespace NorvoNia

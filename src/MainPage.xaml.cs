@@ -4,10 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using NorvoNia.Localization;
-using NorvoNia.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
 using NorvoNia.Vpn;
 using NorvoNia.ViewModel;
-using NorvoNia.Settings;
 using NorvoNia.MainButton;
 
 namespace NorvoNia

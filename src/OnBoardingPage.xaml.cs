@@ -2,6 +2,7 @@ using mshtml;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -9,7 +10,6 @@ using System.Windows.Navigation;
 using TranslationByMarkupExtension;
 using NorvoNia.Localization;
 using NorvoNia.Logging;
-using NorvoNia.Models;
 
 namespace NorvoNia
 {
@@ -54,6 +54,39 @@ namespace NorvoNia
                 {
                     newLanguage.SetAsCurrent();
                 }));
+            }
+        }
+
+        private void WebBrowser_Navigated(object sender, NavigationEventArgs e)
+        {
+            // Each new document gets its own error hook and may report one script error again.
+            htmlDocument = webBrowser.Document as HTMLDocument;
+            if (htmlDocument == null)
+                return;
+            currentDocumentWindow = htmlDocument.parentWindow;
+            currentDocumentWindow.onerror = new ScriptErrorHandler(WindowEvents_onerror);
+            scriptErrorsPresent = false;
+        }
+
+        /// <summary>
+        /// Set as the page's window.onerror; the page calls its default member.
+        /// </summary>
+        [ComVisible(true)]
+        [ClassInterface(ClassInterfaceType.AutoDispatch)]
+        public class ScriptErrorHandler
+        {
+            private readonly Action<string, string, int> handler;
+
+            public ScriptErrorHandler(Action<string, string, int> handler)
+            {
+                this.handler = handler;
+            }
+
+            [DispId(0)]
+            public bool Invoke(string description, string url, int line)
+            {
+                handler(description, url, line);
+                return true;
             }
         }
 

@@ -24,25 +24,25 @@ namespace NorvoNia
 
         private void Button1_Click(object sender, RoutedEventArgs e)
         {
-            ShieldButton.CurrentState = ShieldButton.State.Disconnected;
+            ShieldButton.CurrentState = NorvoNia.MainButton.ShieldButton.State.Disconnected;
             UpdateUI();
         }
 
         private void Button2_Click(object sender, RoutedEventArgs e)
         {
-            ShieldButton.CurrentState = ShieldButton.State.Connecting;
+            ShieldButton.CurrentState = NorvoNia.MainButton.ShieldButton.State.Connecting;
             UpdateUI();
         }
 
         private void Button3_Click(object sender, RoutedEventArgs e)
         {
-            ShieldButton.CurrentState = ShieldButton.State.Connected;
+            ShieldButton.CurrentState = NorvoNia.MainButton.ShieldButton.State.Connected;
             UpdateUI();
         }
 
         private void Button4_Click(object sender, RoutedEventArgs e)
         {
-            ShieldButton.CurrentState = ShieldButton.State.NoConnectivity;
+            ShieldButton.CurrentState = NorvoNia.MainButton.ShieldButton.State.NoConnectivity;
             UpdateUI();
         }
     }

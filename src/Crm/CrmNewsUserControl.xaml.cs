@@ -21,7 +21,7 @@ namespace NorvoNia.Crm
             // singleton.
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                tbNotif.SetBinding(CrmTextUserControl.TextProperty, new Binding("Text") { Source = Models.Crm.Instance.News, Mode = BindingMode.TwoWay });
+                tbNotif.SetBinding(CrmTextUserControl.TextProperty, new System.Windows.Data.Binding("Text") { Source = Models.Crm.Instance.News, Mode = BindingMode.TwoWay });
                 // Without news the banner collapses and takes no space.
                 this.Visibility = Models.Crm.Instance.News != null ? Visibility.Visible : Visibility.Collapsed;
 
@@ -51,7 +51,7 @@ namespace NorvoNia.Crm
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    tbNotif.SetBinding(CrmTextUserControl.TextProperty, new Binding("Text") { Source = Models.Crm.Instance.News, Mode = BindingMode.TwoWay });
+                    tbNotif.SetBinding(CrmTextUserControl.TextProperty, new System.Windows.Data.Binding("Text") { Source = Models.Crm.Instance.News, Mode = BindingMode.TwoWay });
                     this.Visibility = Models.Crm.Instance.News != null ? Visibility.Visible : Visibility.Collapsed;
                 }));
             }

@@ -9,7 +9,7 @@ namespace NorvoNia.DebugLog
         public string Save(DebugLogger log)
         {
             // Serializes the whole logger, so every public property ends up in the file.
-            var jsonfy = new RestSharp.Serializers.JsonSerializer();
+            var jsonfy = new RestSharp.Serialization.Json.JsonSerializer();
             string json = jsonfy.Serialize(log);
 
             string directory2 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);

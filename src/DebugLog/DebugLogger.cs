@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Windows;
 using DotRas;
 using RestSharp.Serializers;
-using NorvoNia.Account;
 
 using NorvoNia.Logging;
 using NorvoNia.Vpn;

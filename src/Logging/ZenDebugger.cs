@@ -6,6 +6,15 @@ namespace NorvoNia.Logging
     public class ZenDebugger
     {
         static ZenDebugger() { }
+
+        /// <summary>
+        /// Levels passed to Log(int, string, string); both spellings name the same level.
+        /// </summary>
+        public static class ZenDebugLevel
+        {
+            public const int INFO = 1;
+            public const int Info = INFO;
+        }
         
         private static IEventLogger _TraceLogger;
         public static IEventLogger TraceLogger

@@ -11,7 +11,6 @@ using NorvoNia.Vpn;
 using NorvoNia.DebugLog;
 using NorvoNia.Logging;
 using System.Collections.Generic;
-using NorvoNia.Infrastructure;
 using System.Resources;
 
 namespace NorvoNia.MainButton

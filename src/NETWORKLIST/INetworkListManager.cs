@@ -10,6 +10,7 @@ namespace NETWORKLIST
     /// </summary>
     [ComImport]
     [Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface INetworkListManager
     {
@@ -40,5 +41,35 @@ namespace NETWORKLIST
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
         void ConnectivityChanged([In] NLM_CONNECTIVITY newConnectivity);
+    }
+
+    /// <summary>
+    /// The system's Network List Manager, created through its CLSID.
+    /// </summary>
+    [ComImport]
+    [Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B")]
+    [CoClass(typeof(NetworkListManagerClass))]
+    public interface NetworkListManager : INetworkListManager
+    {
+    }
+
+    [ComImport]
+    [Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B")]
+    public class NetworkListManagerClass
+    {
+    }
+
+    [Flags]
+    public enum NLM_CONNECTIVITY
+    {
+        NLM_CONNECTIVITY_DISCONNECTED = 0,
+        NLM_CONNECTIVITY_IPV4_NOTRAFFIC = 0x1,
+        NLM_CONNECTIVITY_IPV6_NOTRAFFIC = 0x2,
+        NLM_CONNECTIVITY_IPV4_SUBNET = 0x10,
+        NLM_CONNECTIVITY_IPV4_LOCALNETWORK = 0x20,
+        NLM_CONNECTIVITY_IPV4_INTERNET = 0x40,
+        NLM_CONNECTIVITY_IPV6_SUBNET = 0x100,
+        NLM_CONNECTIVITY_IPV6_LOCALNETWORK = 0x200,
+        NLM_CONNECTIVITY_IPV6_INTERNET = 0x400
     }
 }

@@ -4,7 +4,7 @@ namespace NorvoNia.Onboarding
     using System.Threading;
     using System.Windows;
     using System.Windows.Controls;
-    using NorvoNia.Api;
+    using static NorvoNia.Api;
     using NorvoNia.Onboarding.Models;
 
     public partial class EmailVerificationPage : Page

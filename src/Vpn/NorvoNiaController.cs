@@ -8,8 +8,9 @@ using System.Windows;
 using NorvoNia.Logging;
 using NorvoNia.Model;
 using NorvoNia.ViewModel;
-using InternetConnectivityEventArgs = VpnHealthMonitoring.InternetConnectivityEventArgs;
-using VpnHealthManager = VpnHealthMonitoring.VpnHealthManager;
+using InternetConnectivityEventArgs = NorvoNia.Vpn.InternetConnectivityEventArgs;
+using VpnHealthManager = NorvoNia.Vpn.VpnHealthManager;
+using ZenDebugLevel = NorvoNia.Logging.ZenDebugger.ZenDebugLevel;
 
 namespace NorvoNia.Vpn
 {
@@ -165,7 +166,7 @@ namespace NorvoNia.Vpn
 
             //init the vpn and connectivity health manager. This keeps track of the vpn connection and makes sure it will be restored from diconnects, internet connection losses, waking up..
             this._vpnHealthManager = new VpnHealthManager(this);
-            this._vpnHealthManager.InternetConnectivityMonitor.InternetConnectivityEvent += new VpnHealthMonitoring.InternetConnectivityMonitor.InternetConnectivityEventHandler(InternetConnectivityMonitor_Event);
+            this._vpnHealthManager.InternetConnectivityMonitor.InternetConnectivityEvent += new InternetConnectivityMonitor.InternetConnectivityEventHandler(InternetConnectivityMonitor_Event);
 
             //init the status
             this.UpdateStatus(this._vpnHealthManager.InternetConnectivityMonitor.HasInternetConnection, this._vpnControllerInstance.ConnectionStatus);
@@ -351,7 +352,7 @@ namespace NorvoNia.Vpn
 
                 if (this._vpnHealthManager != null && this._vpnHealthManager.InternetConnectivityMonitor != null)
                 {
-                    this._vpnHealthManager.InternetConnectivityMonitor.InternetConnectivityEvent -= new VpnHealthMonitoring.InternetConnectivityMonitor.InternetConnectivityEventHandler(InternetConnectivityMonitor_Event);
+                    this._vpnHealthManager.InternetConnectivityMonitor.InternetConnectivityEvent -= new InternetConnectivityMonitor.InternetConnectivityEventHandler(InternetConnectivityMonitor_Event);
                 }
                 if (this._vpnHealthManager != null)
                 {

@@ -9,6 +9,7 @@ namespace mshtml
     /// </summary>
     [ComImport]
     [Guid("332C4426-26CB-11D0-B483-00C04FD90119")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     [DefaultMember("item")]
     public interface IHTMLFramesCollection2

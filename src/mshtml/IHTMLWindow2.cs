@@ -10,6 +10,7 @@ namespace mshtml
     /// </summary>
     [ComImport]
     [Guid("332C4427-26CB-11D0-B483-00C04FD90119")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("item")]
     [TypeIdentifier]
     public interface IHTMLWindow2 : IHTMLFramesCollection2
@@ -29,6 +30,18 @@ namespace mshtml
             [DispId(1152)]
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
+        }
+
+        /// <summary>
+        /// The page's error handler; an object whose default member takes (message, url, line).
+        /// </summary>
+        [DispId(1002)]
+        object onerror
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1002)]
+            [param: MarshalAs(UnmanagedType.Struct)]
+            set;
         }
     }
 }
