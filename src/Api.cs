@@ -129,7 +129,11 @@ namespace NorvoNia
                     // errorCallback.
                     if (response.StatusCode == HttpStatusCode.Created)
                     {
-						callback(true, response.Data,null);
+						var user = response.Data["user"] as Dictionary<String, Object>;
+						var device = response.Data["device"] as Dictionary<String, Object>;
+						// Stored at once, so the verification page's poll and resend find the device.
+						PersistUserAndDevice(user, device);
+						callback(true, user, device);
                     }
                     else if (response.StatusCode == HttpStatusCode.Forbidden)
                     {
@@ -137,6 +141,14 @@ namespace NorvoNia
 						var errors =  data["errors"] as object[];
                         errorCallback(errors);
                     }
+                    else
+                    {
+                        callback(false, null, null);
+                    }
+                }
+                else
+                {
+                    callback(false, null, null);
                 }
             });
         }
