@@ -176,6 +176,7 @@ namespace NorvoNia.Vpn
                         {
                             ZenDebugger.Log(1, "info", "Phonebook cleanup failed: " + ex1.Message);
                         }
+                        ChangeStatus(ConnectionStatus.Disconnected);
                         Reconnect();
                     }
                     else
