@@ -49,6 +49,10 @@ namespace NorvoNia.Tests
             Server.Start();
             LocalStorage.Instance["install_id"] = "test-install";
             TranslationByMarkupExtension.TranslationManager.Instance.CurrentLanguage = new System.Globalization.CultureInfo("en-US");
+            // The clients read their server from appSettings once, at first use; under Mono a request
+            // whose query holds a URL can leave the test assembly's appSettings empty afterwards.
+            Assert.NotNull(Api.Instance);
+            Assert.NotNull(Crm.CrmApi.Instance);
         }
 
         public void Dispose()
