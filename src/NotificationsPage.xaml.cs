@@ -37,10 +37,10 @@ namespace NorvoNia
 
         public void Rebind()
         {
-            // Clearing first makes the bindings re-read Statistics even when it is the same
+            // Clearing first makes the bindings re-read Crm even when it is the same
             // instance, because setting an equal DataContext raises no change.
             this.DataContext = null;
-            this.DataContext = VpnControllerBase.Instance.Statistics;
+            this.DataContext = Crm.Models.Crm.Instance;
         }
 
     }
