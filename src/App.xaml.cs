@@ -155,6 +155,14 @@ namespace NorvoNia
             InitTrayIcon();
 
             AppWindow = new AppWindow();
+            AppWindow.Closing += new global::System.ComponentModel.CancelEventHandler((s, args) =>
+                {
+                    if (!_applicationExiting)
+                    {
+                        args.Cancel = true;
+                        AppWindow.Hide();
+                    }
+                });
             
             if (NorvoNia.Properties.Settings.Default.SHOW_ONBOARDING == "NATIVE")
             {

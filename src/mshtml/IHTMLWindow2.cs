@@ -35,11 +35,11 @@ namespace mshtml
         /// <summary>
         /// The page's error handler; an object whose default member takes (message, url, line).
         /// </summary>
-        [DispId(1002)]
+        [DispId(-2147412083)]
         object onerror
         {
             [MethodImpl(MethodImplOptions.InternalCall)]
-            [DispId(1002)]
+            [DispId(-2147412083)]
             [param: MarshalAs(UnmanagedType.Struct)]
             set;
         }

@@ -9,7 +9,7 @@ namespace NorvoNia.Onboarding.Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    public class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -50,7 +50,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Back.
         /// </summary>
-        internal static string back {
+        public static string back {
             get {
                 return ResourceManager.GetString("back", resourceCulture);
             }
@@ -68,7 +68,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Log in now.
         /// </summary>
-        internal static string login_cta {
+        public static string login_cta {
             get {
                 return ResourceManager.GetString("login.cta", resourceCulture);
             }
@@ -194,7 +194,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Click the link in your email..
         /// </summary>
-        internal static string onboarding_progress_confirm {
+        public static string onboarding_progress_confirm {
             get {
                 return ResourceManager.GetString("onboarding.progress.confirm", resourceCulture);
             }
@@ -203,7 +203,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Enjoy NorvoNia..
         /// </summary>
-        internal static string onboarding_progress_enjoy {
+        public static string onboarding_progress_enjoy {
             get {
                 return ResourceManager.GetString("onboarding.progress.enjoy", resourceCulture);
             }
@@ -212,7 +212,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Create your account now..
         /// </summary>
-        internal static string onboarding_progress_signup {
+        public static string onboarding_progress_signup {
             get {
                 return ResourceManager.GetString("onboarding.progress.signup", resourceCulture);
             }
@@ -221,7 +221,7 @@ namespace NorvoNia.Onboarding.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Welcome to NorvoNia!.
         /// </summary>
-        internal static string onboarding_progress_welcome {
+        public static string onboarding_progress_welcome {
             get {
                 return ResourceManager.GetString("onboarding.progress.welcome", resourceCulture);
             }
