@@ -138,15 +138,17 @@ namespace ApiServer
 
         Dictionary<string, object> UserJson(Account a)
         {
+            // Premium only while its date is still ahead.
+            bool premium = a.IsPremium && a.PremiumExpiresAt > Now();
             return new Dictionary<string, object> {
                 { "id", a.Id }, { "email", a.Email }, { "country_code", a.CountryCode },
-                { "account_type", a.IsPremium ? "premium" : "free" },
-                { "is_premium", a.IsPremium }, { "is_verified", a.IsVerified }, { "is_anonymous", false },
-                { "connected", false }, { "has_recurring_subscription", a.IsPremium && a.Paid },
+                { "account_type", premium ? "premium" : "free" },
+                { "is_premium", premium }, { "is_verified", a.IsVerified }, { "is_anonymous", false },
+                { "connected", false }, { "has_recurring_subscription", premium && a.Paid },
                 { "paid_premium_expires_at", Date(a.PaidPremiumExpiresAt) },
                 { "premium_expires_at", Date(a.PremiumExpiresAt) },
                 { "server_time", Date(Now()) },
-                { "subscription", a.IsPremium && a.Paid ? new Dictionary<string, object> { { "sku", "norvonia_premium_1m" } } : null },
+                { "subscription", premium && a.Paid ? new Dictionary<string, object> { { "sku", "norvonia_premium_1m" } } : null },
                 { "partner_id", a.PartnerId }
             };
         }
@@ -277,6 +279,11 @@ namespace ApiServer
             if (method == "GET" && path == "/onboarding/onboarding.html")
             {
                 Send(ctx, 200, "text/html; charset=utf-8", Resource("onboarding.html"));
+                return 0;
+            }
+            if (method == "GET" && path == "/releases/RELEASES")
+            {
+                Send(ctx, 200, "text/plain; charset=utf-8", Resource("RELEASES"));
                 return 0;
             }
             if (method == "GET" && path == "/crm/popup.png")
