@@ -571,12 +571,12 @@ namespace NorvoNia
 			var loginUserFlags = new LoginUserFlags(user);
             if (loginUserFlags.IsPremium)
             {
-                // Premium and non-premium users store the same four values. Only this branch also
-                // calls Save.
+                // Premium and non-premium users store the same four values, and both save them.
                 LocalStorage.Instance["user"] = user;
                 LocalStorage.Instance["device"] = device;
 				LocalStorage.Instance["daysOfPremiumLeft"] = loginUserFlags.DaysOfPremium;
 				LocalStorage.Instance["isTrialPremium"] = loginUserFlags.IsTrialPremiumUser;
+				LocalStorage.Instance.Save();
             
             }
             else

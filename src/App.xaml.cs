@@ -88,7 +88,7 @@ namespace NorvoNia
             #region Try to switch to squirrel app.
 
             string zemateSquirrelAppURL = NorvoNia.Properties.Settings.Default.SWITCH_TO_SQUIRREL;
-            if (!string.IsNullOrEmpty(zemateSquirrelAppURL) && zemateSquirrelAppURL.Trim().StartsWith("http"))
+            if (!string.IsNullOrEmpty(zemateSquirrelAppURL) && zemateSquirrelAppURL.Trim().StartsWith("https://"))
             {
                 try
                 {
@@ -391,7 +391,7 @@ namespace NorvoNia
             sw.WriteLine("goto :loop");
             sw.WriteLine(")");
 
-            sw.WriteLine(String.Format("ren \"{0}\"  \"{1}\"", currentApplicationLocation, Name_Ext));
+            sw.WriteLine(String.Format("ren \"{0}\"  \"{1}\"", currentApplicationLocation, Path.GetFileName(Name_Ext)));
             sw.WriteLine(String.Format("\"{0}\" {1}", unitstallerPath, "\"NorvoNia\""));
 
             sw.WriteLine("if errorlevel 1 (");
@@ -402,7 +402,7 @@ namespace NorvoNia
             
             sw.WriteLine(":clearme");
             sw.WriteLine("del \"" + squirrelPath + "\"");
-            sw.WriteLine(String.Format("ren \"{0}\"  \"{1}\"", Name_Ext, currentApplicationLocation));
+            sw.WriteLine(String.Format("ren \"{0}\"  \"{1}\"", Name_Ext, Path.GetFileName(currentApplicationLocation)));
 
             sw.WriteLine("(goto) 2>nul & del \"%~f0\"");
             sw.Close();
@@ -535,10 +535,10 @@ namespace NorvoNia
 
         private void FixControlPanelIcon()
         {
-            RegistryKey parent = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+            using (RegistryKey parent = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
             foreach (string subKeyName in parent.GetSubKeyNames())
+            using (RegistryKey subKey = parent.OpenSubKey(subKeyName, true))
             {
-                RegistryKey subKey = parent.OpenSubKey(subKeyName, true);
                 if ((subKey.GetValue("DisplayName") as string) == "NorvoNia")
                 {
                     var currentEntryDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);

@@ -24,6 +24,12 @@ namespace NorvoNia
 			this.phoneBook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User));
 		}
 
+		protected override void OnClosed(System.EventArgs e)
+		{
+			this.phoneBook.Dispose();
+			base.OnClosed(e);
+		}
+
 		private void dailer_DialCompleted(object sender, DotRas.DialCompletedEventArgs e)
 		{
 			Logging.ZenDebugger.Log(e.ToString());

@@ -53,8 +53,9 @@ namespace NorvoNia
 			
 			set
 			{
-				// A null key throws here, unlike the getter, which returns null for it.
-				this._backingDictionary[key] = value;
+				// A null key throws here, unlike the getter, which returns null for it. The lock keeps
+				// the change out of a background save that is serializing the dictionary.
+				lock (this) this._backingDictionary[key] = value;
                 if(key == "user")
                 {
                     // Setting "user" to anything other than a dictionary passes null to
@@ -67,7 +68,7 @@ namespace NorvoNia
 		
 		public void Remove(string key)
 		{
-			this._backingDictionary.Remove(key);
+			lock (this) this._backingDictionary.Remove(key);
 		}
 
 		public void Save()
@@ -82,15 +83,16 @@ namespace NorvoNia
         {
             // FileMode.Create truncates, so each save replaces the whole file with the current
             // dictionary.
-            IsolatedStorageFileStream streamOut = new IsolatedStorageFileStream(
+            using (IsolatedStorageFileStream streamOut = new IsolatedStorageFileStream(
                 "LocalStorage.bin",
                 System.IO.FileMode.Create,
-                IsolatedStorageFile.GetUserStoreForAssembly());
+                IsolatedStorageFile.GetUserStoreForAssembly()))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
 
-            BinaryFormatter formatter = new BinaryFormatter();
-
-            formatter.Serialize(streamOut, _backingDictionary);
-            streamOut.Close();
+                formatter.Serialize(streamOut, _backingDictionary);
+                streamOut.Close();
+            }
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace NorvoNia.DebugLog
             var wmipathstr = @"\\" + Environment.MachineName + @"\root\SecurityCenter2";
             try
             {
-                var searcher = new ManagementObjectSearcher(wmipathstr, "SELECT * FROM AntivirusProduct");
-                var instances = searcher.Get();
+                using (var searcher = new ManagementObjectSearcher(wmipathstr, "SELECT * FROM AntivirusProduct"))
+                using (var instances = searcher.Get())
                 foreach (var instance in instances)
                 {
                     antivirusPrograms.Add(instance.GetPropertyValue("displayName").ToString());
@@ -40,7 +40,12 @@ namespace NorvoNia.DebugLog
         public static string GetOSNiceName()
         {
             // Falls back to "Unknown" when WMI returns no Caption.
-            var availableOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            object availableOS;
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+            using (var instances = searcher.Get())
+            {
+                availableOS = instances.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            }
 
             if (availableOS == null)
             {
@@ -126,12 +131,12 @@ namespace NorvoNia.DebugLog
             List<RasEntry> entries=null;
             try
             {
-                var phoneBook = new RasPhoneBook();
-                phoneBook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User));
-                
-                entries = phoneBook.Entries.ToList();
-                // Not reached when Open throws, so the phone book is disposed only on success.
-                phoneBook.Dispose();
+                using (var phoneBook = new RasPhoneBook())
+                {
+                    phoneBook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User));
+
+                    entries = phoneBook.Entries.ToList();
+                }
 
                 return entries.Select(entry => new Dictionary<string, Object> { 
             {"Name", entry.Name},
@@ -155,7 +160,9 @@ namespace NorvoNia.DebugLog
             {                
                     // The casts assume Name and Description are strings and ProcessId is a uint. A
                     // mismatch throws, and the whole list becomes null.
-                    return new ManagementObjectSearcher("SELECT * FROM Win32_Process").Get()
+                    using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process"))
+                    using (var instances = searcher.Get())
+                    return instances
                             .OfType<ManagementObject>()
                             .Select(x => new Dictionary<string, Object>
                             {

@@ -37,7 +37,9 @@ namespace NorvoNia.DebugLog
                         if (!quoted)
                         {
                             sb.AppendLine();
-                            Enumerable.Range(0, --indent).ForEach(item => sb.Append(INDENT_STRING));
+                            // A closing bracket with no opening one leaves the indentation at zero.
+                            indent = Math.Max(0, indent - 1);
+                            Enumerable.Range(0, indent).ForEach(item => sb.Append(INDENT_STRING));
                         }
                         sb.Append(ch);
                         break;

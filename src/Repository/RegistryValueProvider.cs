@@ -12,10 +12,14 @@ namespace NorvoNia.Repository
             {
                 // CreateSubKey opens the key, creating it if needed, so even a read leaves
                 // HKCU\Software\NorvoNia behind.
-                var value = Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("NorvoNia").GetValue(key);
+                using (var software = Registry.CurrentUser.CreateSubKey("Software"))
+                using (var norvoNia = software.CreateSubKey("NorvoNia"))
+                {
+                    var value = norvoNia.GetValue(key);
 
-                // Returns null for a missing value; other values come back as their string form.
-                return value==null?null:value.ToString();
+                    // Returns null for a missing value; other values come back as their string form.
+                    return value==null?null:value.ToString();
+                }
             }
             catch(Exception ex)
             {
@@ -28,7 +32,11 @@ namespace NorvoNia.Repository
         {
             try
             {
-                Registry.CurrentUser.CreateSubKey("Software").CreateSubKey("NorvoNia").SetValue(key, value);
+                using (var software = Registry.CurrentUser.CreateSubKey("Software"))
+                using (var norvoNia = software.CreateSubKey("NorvoNia"))
+                {
+                    norvoNia.SetValue(key, value);
+                }
             }
             catch (Exception ex)
             {
@@ -43,7 +51,10 @@ namespace NorvoNia.Repository
             {
                 // DeleteSubKey throws if the key has subkeys, or is missing; either way this only
                 // logs.
-                Registry.CurrentUser.CreateSubKey("Software").DeleteSubKey("NorvoNia");
+                using (var software = Registry.CurrentUser.CreateSubKey("Software"))
+                {
+                    software.DeleteSubKey("NorvoNia");
+                }
             }
             catch
             {
