@@ -47,6 +47,8 @@ namespace NorvoNia.Onboarding
         private void ResendButton_Click(object sender, RoutedEventArgs e)
         {
             sendingEmail.Visibility = Visibility.Visible;
+            spinner.Visibility = Visibility.Visible;
+            stoppedSpinner.Visibility = Visibility.Hidden;
             ResendButton.Visibility = Visibility.Hidden;
 
             // The callback may arrive on a worker thread, so all UI changes go through the

@@ -122,13 +122,13 @@ namespace NorvoNia.Onboarding
                 }));
             };
 
+            _switchToEmailVerificationPage.Completed += (s, a) =>
+            {
+                _emailVerificationPage.StartPolling();
+            };
+
             this._signInPage.MoveNext += (sender, e) =>
             {
-                _switchToEmailVerificationPage.Completed += (s, a) =>
-                {
-                    _emailVerificationPage.StartPolling();
-                };
-
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     ResetPopup();
@@ -176,7 +176,11 @@ namespace NorvoNia.Onboarding
             if (storyBoardQueue != null && storyBoardQueue.Count > 0)
             {
                 ResetPopup();
-                ((Storyboard)storyBoardQueue.Pop()).Remove();
+                var storyboard = (Storyboard)storyBoardQueue.Pop();
+                // Leaving the verification page stops its polling; moving forward again restarts it.
+                if (storyboard == _switchToEmailVerificationPage)
+                    _emailVerificationPage.StopPolling();
+                storyboard.Remove();
             }
         }
 

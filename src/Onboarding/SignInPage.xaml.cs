@@ -173,7 +173,7 @@ namespace NorvoNia.Onboarding
         {
             // Return or a forward Tab advances. Marking the key handled blocks the default focus
             // move, so focus only leaves a field that validates.
-            if (e.Key == Key.Return || (e.Key == Key.Tab && !Keyboard.IsKeyDown(Key.LeftShift)))
+            if (e.Key == Key.Return || (e.Key == Key.Tab && (Keyboard.Modifiers & ModifierKeys.Shift) == 0))
             {
                 e.Handled = true;
 
@@ -188,7 +188,7 @@ namespace NorvoNia.Onboarding
 
         private void tbPassword_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Return || (e.Key == Key.Tab && !Keyboard.IsKeyDown(Key.LeftShift)))
+            if (e.Key == Key.Return || (e.Key == Key.Tab && (Keyboard.Modifiers & ModifierKeys.Shift) == 0))
             {
                 e.Handled = true;
 
@@ -203,10 +203,12 @@ namespace NorvoNia.Onboarding
 
         private void tbConfirmPassword_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Return || (e.Key == Key.Tab && !Keyboard.IsKeyDown(Key.LeftShift)))
+            if (e.Key == Key.Return || (e.Key == Key.Tab && (Keyboard.Modifiers & ModifierKeys.Shift) == 0))
             {
                 e.Handled = true;
 
+                // The password field may have been left by mouse, so both values are copied.
+                SignUpModel.Instance.Password = tbPassword.Password;
                 SignUpModel.Instance.ConfirmPassword = tbConfirmPassword.Password;
 
                 // The last field submits the form only once the whole model validates.
