@@ -90,7 +90,7 @@ namespace NorvoNia.Crm
                 crmParams.Add("selected_location", NorvoNiaController.Instance.LocationToConnect.CountryCode);
             }
 
-            Dictionary<string, object> subscription = user["subscription"] as Dictionary<string, object>;
+            Dictionary<string, object> subscription = user.ContainsKey("subscription") ? user["subscription"] as Dictionary<string, object> : null;
             if (subscription != null)
             {
                 crmParams.Add("sku", subscription["sku"].ToString());

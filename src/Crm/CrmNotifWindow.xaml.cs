@@ -17,8 +17,8 @@ namespace NorvoNia.Crm
         Storyboard _displayWindowSB;
         Storyboard _closeWindowSB;
         /// <summary>
-        /// Captured once when the window is created; later display changes don't refresh it, so
-        /// both placements below use the work area read here.
+        /// Captured when the window is created and read again when the display settings change,
+        /// before the toast is repositioned.
         /// </summary>
         Rect desktopWorkingArea = SystemParameters.WorkArea;
         Storyboard _AdjustNotificationPosition;
@@ -87,6 +87,7 @@ namespace NorvoNia.Crm
                     //execute on dispatcher since we are on a seperate thread
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        desktopWorkingArea = SystemParameters.WorkArea;
                         AdjustWindow();
                     }), new object[] { });
                 }, 200);

@@ -87,7 +87,8 @@ namespace NorvoNia.Crm
         {
             this.tbText.Inlines.Clear();
 
-            string tempString = (string)this.Text.Clone();
+            // A null Text renders as empty.
+            string tempString = (string)(this.Text ?? String.Empty).Clone();
 
             // Bold must be rewritten before italic, or the single-star pattern would consume the
             // '**' delimiters.
@@ -101,17 +102,16 @@ namespace NorvoNia.Crm
                 return m.Groups.Count < 2 ? String.Empty : "[i]" + m.Groups[1].Value + "[/i]";
             });
 
-            // The character before the link is captured and written back so it is not lost.
-            // Requiring it to be something other than '!' leaves image syntax for the next pass.
-            string urlRex = "([^!])\\[([^\\]]*)\\]\\(([^\\)]*)\\)";
+            // A link may start the text or follow another link. One preceded by '!' is image
+            // syntax and is left for the next pass.
+            string urlRex = "(?<!!)\\[([^\\]]*)\\]\\(([^\\)]*)\\)";
             tempString = Regex.Replace(tempString, urlRex, m => {
-                if (m.Groups.Count >= 4)
+                if (m.Groups.Count >= 3)
                 {
-                    string contextSymbol = m.Groups[1].Value;
-                    string textString = m.Groups[2].Value;
-                    string urlString = m.Groups[3].Value;
+                    string textString = m.Groups[1].Value;
+                    string urlString = m.Groups[2].Value;
 
-                    return String.Format("{0}[url={1}]{2}[/url]", contextSymbol, urlString, textString);
+                    return String.Format("[url={0}]{1}[/url]", urlString, textString);
                 }
                 return String.Empty;
             });
@@ -159,14 +159,17 @@ namespace NorvoNia.Crm
 
                     if (match.Groups.Count == 3)
                     {
-                        string tag = match.Groups[1].Value.ToString().Trim().ToLower();
+                        // The tag name is matched in any case, but a link target keeps its case.
+                        string rawTag = match.Groups[1].Value.ToString().Trim();
+                        string tag = rawTag.ToLower();
                         string txt = match.Groups[2].Value.ToString();
 
-                        if (tag.StartsWith("imgurl="))
+                        Uri imageUri;
+                        // The source must be an absolute URI; a relative or malformed one is
+                        // shown as plain text, like an unknown tag.
+                        if (tag.StartsWith("imgurl=") && Uri.TryCreate(txt, UriKind.Absolute, out imageUri))
                         {
-                            // The source must be an absolute URI. A relative or malformed one
-                            // makes this constructor throw, leaving the inlines partly built.
-                            var image = new BitmapImage(new Uri(txt, UriKind.Absolute));
+                            var image = new BitmapImage(imageUri);
                             Image imageC = new Image();
                             // The animated source lets WpfAnimatedGif play every GIF frame; a
                             // plain Source would show only the first one.
@@ -175,7 +178,7 @@ namespace NorvoNia.Crm
                             // the loop.
                             imageC.MaxHeight = 30;
                             imageC.Visibility = Visibility.Visible;
-                            imageC.Tag = tag.Replace("imgurl=", string.Empty);
+                            imageC.Tag = rawTag.Substring("imgurl=".Length);
                             imageC.Cursor = Cursors.Hand;
                             imageC.MouseUp += this.LinkRun_MouseUp;
                             InlineUIContainer inUIC = new InlineUIContainer(imageC);
@@ -208,7 +211,7 @@ namespace NorvoNia.Crm
                             if (tag.StartsWith("url="))
                             {
                                 tmpRun.Foreground = Brushes.Blue;
-                                tmpRun.Tag = tag.Replace("url=", string.Empty);
+                                tmpRun.Tag = rawTag.Substring("url=".Length);
                                 tmpRun.Cursor = Cursors.Hand;
                                 tmpRun.MouseUp += this.LinkRun_MouseUp;
                             }

@@ -18,9 +18,9 @@ namespace NorvoNia.Tests
             this.fixture = fixture;
         }
 
-        private static Dictionary<string, object> GetCrm()
+        private static Dictionary<string, object> GetCrm(Dictionary<string, object> user = null)
         {
-            LocalStorage.Instance["user"] = TestData.User(false, null, null, null);
+            LocalStorage.Instance["user"] = user ?? TestData.User(false, null, null, null);
             var (message, data) = TestData.Wait<(string, Dictionary<string, object>)>(done => CrmApi.Instance.GetCrm("start", (m, d) => done((m, d))));
             Assert.Equal("completed", message);
             return data;
@@ -57,6 +57,15 @@ namespace NorvoNia.Tests
             LocalStorage.Instance.LoadFromDisk();
 
             Assert.True(((Notification)new Notification().LoadFrom((Dictionary<string, object>)GetCrm()["notification"])).IsDismissed);
+        }
+
+        [Fact]
+        public void UserWithoutSubscriptionEntryGetsCrm()
+        {
+            var user = TestData.User(false, null, null, null);
+            user.Remove("subscription");
+
+            Assert.True(GetCrm(user).ContainsKey("notification"));
         }
 
         [Fact]

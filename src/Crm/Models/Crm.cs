@@ -159,9 +159,12 @@ namespace NorvoNia.Crm.Models
 
             // Polling starts here but the consumer is only started after the first response
             // arrives in UpdateCrmItems.
+            // Detaching first keeps a Start after Stop from attaching the timer handlers twice.
+            _crmPolTimer.Elapsed -= _crmPolTimer_Elapsed;
             _crmPolTimer.Elapsed += _crmPolTimer_Elapsed;
             _crmPolTimer.Start();
 
+            _CrmItemsListConsumer.Elapsed -= _CrmItemsQueueConsumer_Elapsed;
             _CrmItemsListConsumer.Elapsed += _CrmItemsQueueConsumer_Elapsed;
 
             // first item is produced almost immediately
