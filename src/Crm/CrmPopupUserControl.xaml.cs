@@ -69,17 +69,21 @@ namespace NorvoNia.Crm
                           });
 
                 //PopupImage binding
-                BitmapImage bImage = new BitmapImage();
-                bImage.BeginInit();
-                // Rewind, because the stream may already have been read. OnLoad decodes the whole
-                // image at EndInit, which is what allows Freeze.
-                Models.Crm.Instance.PopUp.ImageMemoryStream.Seek(0, System.IO.SeekOrigin.Begin);
-                bImage.StreamSource = Models.Crm.Instance.PopUp.ImageMemoryStream;
-                bImage.CacheOption = BitmapCacheOption.OnLoad;
-                bImage.EndInit();
-                bImage.Freeze(); //can be frozen since it's immutable use
+                try
+                {
+                    BitmapImage bImage = new BitmapImage();
+                    bImage.BeginInit();
+                    // Rewind, because the stream may already have been read. OnLoad decodes the
+                    // whole image at EndInit, which is what allows Freeze.
+                    Models.Crm.Instance.PopUp.ImageMemoryStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    bImage.StreamSource = Models.Crm.Instance.PopUp.ImageMemoryStream;
+                    bImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bImage.EndInit();
+                    bImage.Freeze(); //can be frozen since it's immutable use
 
-                popupImage.Source = bImage;
+                    popupImage.Source = bImage;
+                }
+                catch { popupImage.Source = null; }//a missing or undecodable image leaves none, not the last popup's
 
                 tbHeadline.SetBinding(TextBlock.TextProperty,
                           new System.Windows.Data.Binding("Headline")
@@ -95,8 +99,8 @@ namespace NorvoNia.Crm
                               Mode = System.Windows.Data.BindingMode.TwoWay
                           });
 
-                // If the image step throws, the headline, button and visibility lines are skipped;
-                // the text binding above stays.
+                // The headline, button and visibility are set even when the image could not be
+                // shown.
                 this.Visibility = Models.Crm.Instance.PopUp != null ? Visibility.Visible : Visibility.Collapsed;
             }
             catch{}//possible we didnt load a popup but make sure the user control still shows up

@@ -208,8 +208,8 @@ namespace NorvoNia.Crm.Models
             CrmApi.Instance.GetCrm(reason, (str, data) =>
             {
                 // The consumer is paused while new items are queued so it cannot take from the
-                // list halfway through this update.
-                if (_UseItemsList)
+                // list halfway through this update; a poll without data leaves it running.
+                if (_UseItemsList && data != null)
                     _CrmItemsListConsumer.Stop();
 
                 if (data != null)

@@ -116,11 +116,14 @@ namespace NorvoNia.Crm.Models
             for(int i = 0; i < keys.Length - 1; i++)
             {
                 string key = keys[i];
-                // A missing intermediate key leaves cur unchanged, so the lookup continues at the
-                // same level.
+                // A missing intermediate key gives null, like one that is not a dictionary.
                 if (cur.ContainsKey(key))
                 {
                     cur = cur[key] as Dictionary<string, object>;
+                }
+                else
+                {
+                    cur = null;
                 }
                 if (cur == null)
                 {
@@ -148,6 +151,10 @@ namespace NorvoNia.Crm.Models
                 if (cur.ContainsKey(key))
                 {
                     cur = cur[key] as Dictionary<string, object>;
+                }
+                else
+                {
+                    cur = null;
                 }
                 if (cur == null)
                 {

@@ -77,11 +77,13 @@ namespace NorvoNia.Crm.Models
             {
                 var request = WebRequest.Create(this.ImageUrl);
 
-                var response = request.GetResponse();
-
                 var memoryStream = new MemoryStream();
 
-                response.GetResponseStream().CopyTo(memoryStream);
+                // Disposing the response closes its stream and frees the connection.
+                using (var response = request.GetResponse())
+                {
+                    response.GetResponseStream().CopyTo(memoryStream);
+                }
 
                 // Rewound so whoever reads the image starts at the first byte rather than at the
                 // end left by CopyTo.
