@@ -159,9 +159,12 @@ namespace NorvoNia.Crm.Models
 
             // Polling starts here but the consumer is only started after the first response
             // arrives in UpdateCrmItems.
+            // Detaching first keeps a Start after Stop from attaching the timer handlers twice.
+            _crmPolTimer.Elapsed -= _crmPolTimer_Elapsed;
             _crmPolTimer.Elapsed += _crmPolTimer_Elapsed;
             _crmPolTimer.Start();
 
+            _CrmItemsListConsumer.Elapsed -= _CrmItemsQueueConsumer_Elapsed;
             _CrmItemsListConsumer.Elapsed += _CrmItemsQueueConsumer_Elapsed;
 
             // first item is produced almost immediately
@@ -205,8 +208,8 @@ namespace NorvoNia.Crm.Models
             CrmApi.Instance.GetCrm(reason, (str, data) =>
             {
                 // The consumer is paused while new items are queued so it cannot take from the
-                // list halfway through this update.
-                if (_UseItemsList)
+                // list halfway through this update; a poll without data leaves it running.
+                if (_UseItemsList && data != null)
                     _CrmItemsListConsumer.Stop();
 
                 if (data != null)
