@@ -643,7 +643,7 @@ namespace NorvoNia
 					data.Add("selected_location", lastUsedLocation.CountryCode);
 				}
 				// The sku is sent only when the user has a subscription object.
-				var subscription = user["subscription"] as Dictionary<String, Object>;
+				var subscription = user.ContainsKey("subscription") ? user["subscription"] as Dictionary<String, Object> : null;
 				if(subscription != null){
 					data.Add("sku", subscription["sku"].ToString());
 				}

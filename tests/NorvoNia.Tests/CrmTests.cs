@@ -60,12 +60,14 @@ namespace NorvoNia.Tests
         }
 
         [Fact]
-        public void UserWithoutSubscriptionEntryGetsCrm()
+        public void UserWithoutSubscriptionEntryGetsCrmAndActivityPing()
         {
             var user = TestData.User(false, null, null, null);
             user.Remove("subscription");
 
             Assert.True(GetCrm(user).ContainsKey("notification"));
+            LocalStorage.Instance["device"] = new Dictionary<string, object> { { "uuid", "device-1" } };
+            Api.Instance.ActivityPing(false);
         }
 
         [Fact]
