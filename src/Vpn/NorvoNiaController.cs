@@ -82,12 +82,6 @@ namespace NorvoNia.Vpn
                     {
                         _locationToConnect = value;
                         OnPropertyChanged("LocationToConnect");
-                        // While activated, a new location triggers a disconnect and reconnect to
-                        // it.
-                        if (IsActive)
-                        {
-                            SwitchLocation(value);
-                        }
                     }
                 }
             }
