@@ -384,14 +384,14 @@ namespace NorvoNia.Vpn
       {
         var newLocations = LocalStorage.Instance["locations"] as NorvoNia.Model.NorvoNiaLocation[];
         this.Locations = newLocations;
-        if (this.Locations != null) {
+        // An empty list leaves the selection as it is.
+        if (this.Locations != null && this.Locations.Length > 0) {
           
           //reset LocationToConnect to make sure it has latest translation
           var oldLocationToConnect = this.LocationToConnect;
           if (oldLocationToConnect != null)
           {
-            // Keeps the same country if it still exists, else falls back to the first entry; an
-            // empty array makes Locations[0] throw.
+            // Keeps the same country if it still exists, else falls back to the first entry.
             this.LocationToConnect = this.Locations.Where(location => location.CountryCode == oldLocationToConnect.CountryCode).FirstOrDefault() ?? this.Locations[0];
           }
           else
