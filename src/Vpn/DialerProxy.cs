@@ -56,7 +56,7 @@ namespace NorvoNia.Vpn
 		private System.EventHandler<System.EventArgs> BusyChanged;
 		/// <summary>
 		/// Polled every 100 ms while a dial runs, to raise BusyChanged when IsBusy flips. Polling
-		/// stops when the dial completes or fails.
+		/// stops once a poll has seen the dialer idle, so the change back to not busy is raised.
 		/// </summary>
 		private System.Timers.Timer busyCheckTimer = new System.Timers.Timer(busyCheckTimerTimeout);
 
@@ -93,7 +93,7 @@ namespace NorvoNia.Vpn
 			_dialer.StateChanged += DialerStateChanged;
 			_dialer.DialCompleted += DialerCompleted;
 			// The internal handlers run alongside the caller's. They attach the watcher to the new
-			// connection and stop the busy polling.
+			// connection and stop the busy polling if it has already seen the dialer idle.
 			_dialer.DialCompleted += internalDialCompleted;
 			_dialer.Error += DialerError;
 			_dialer.Error += internalDialError;
@@ -126,6 +126,7 @@ namespace NorvoNia.Vpn
 					Application.Current.Dispatcher.BeginInvoke(new Action(() => { BusyChanged(this, EventArgs.Empty); }));
 				}
 			}
+			if (!_lastIsBusy) busyCheckTimer.Stop();
 		}
 
 		private void internalDialCompleted(object sender, DialCompletedEventArgs e)
@@ -134,12 +135,12 @@ namespace NorvoNia.Vpn
 			{
 				_connectionWatcher.Handle = e.Handle;
 			}
-			busyCheckTimer.Stop();
+			if (!_lastIsBusy) busyCheckTimer.Stop();
 		}
 
 		private void internalDialError(object sender, System.IO.ErrorEventArgs e)
 		{
-			busyCheckTimer.Stop();
+			if (!_lastIsBusy) busyCheckTimer.Stop();
 		}
 
 		public void Dial(Protocol protocol, string username, string password)
