@@ -193,6 +193,9 @@ namespace NorvoNia.LocationSelector
         private void tbFilter_LostFocus(object sender, RoutedEventArgs e)
         {
             tbFilter.Text = string.Empty;
+            // Queued, so a click on a row that took the focus still picks that row before the
+            // list is rebound without the filter.
+            Dispatcher.BeginInvoke(new Action(Rebind));
         }
 
         private void imgClearFilter_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
