@@ -340,9 +340,14 @@ namespace NorvoNia.Vpn
                 if (this._vpnControllerInstance != null)
                 {
                     // A new delegate with the same target and method removes the earlier
-                    // subscription. The pollers and the power event stay subscribed here.
+                    // subscription.
                     this._vpnControllerInstance.StatusChanged -= new VpnControllerBase.StatusChangedEventHandler(Vpn_StatusChanged);
                 }
+                // The static power event would keep this controller alive and call it after the
+                // health manager is gone, and the pollers would keep polling.
+                Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
+                this._locationsPoller.Stop();
+                this._userStatusPoller.Stop();
 
                 if (this._vpnHealthManager != null && this._vpnHealthManager.InternetConnectivityMonitor != null)
                 {
