@@ -178,6 +178,9 @@ namespace NorvoNia.LocationSelector
             {
                 var selectedLoca = (NorvoNiaLocation)e.AddedItems[0];
                 NorvoNiaController.Instance.LocationToConnect = selectedLoca;
+                // While activated, a pick the controller took triggers a disconnect and reconnect
+                // to it; the controller's own list refreshes only change the selection.
+                if (NorvoNiaController.Instance.IsActive && object.ReferenceEquals(NorvoNiaController.Instance.LocationToConnect, selectedLoca)) NorvoNiaController.Instance.SwitchLocation(selectedLoca);
                 GoBack();
             }
         }
@@ -190,6 +193,9 @@ namespace NorvoNia.LocationSelector
         private void tbFilter_LostFocus(object sender, RoutedEventArgs e)
         {
             tbFilter.Text = string.Empty;
+            // Queued, so a click on a row that took the focus still picks that row before the
+            // list is rebound without the filter.
+            Dispatcher.BeginInvoke(new Action(Rebind));
         }
 
         private void imgClearFilter_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -82,12 +82,6 @@ namespace NorvoNia.Vpn
                     {
                         _locationToConnect = value;
                         OnPropertyChanged("LocationToConnect");
-                        // While activated, a new location triggers a disconnect and reconnect to
-                        // it.
-                        if (IsActive)
-                        {
-                            SwitchLocation(value);
-                        }
                     }
                 }
             }
@@ -346,9 +340,14 @@ namespace NorvoNia.Vpn
                 if (this._vpnControllerInstance != null)
                 {
                     // A new delegate with the same target and method removes the earlier
-                    // subscription. The pollers and the power event stay subscribed here.
+                    // subscription.
                     this._vpnControllerInstance.StatusChanged -= new VpnControllerBase.StatusChangedEventHandler(Vpn_StatusChanged);
                 }
+                // The static power event would keep this controller alive and call it after the
+                // health manager is gone, and the pollers would keep polling.
+                Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
+                this._locationsPoller.Stop();
+                this._userStatusPoller.Stop();
 
                 if (this._vpnHealthManager != null && this._vpnHealthManager.InternetConnectivityMonitor != null)
                 {
@@ -390,14 +389,14 @@ namespace NorvoNia.Vpn
       {
         var newLocations = LocalStorage.Instance["locations"] as NorvoNia.Model.NorvoNiaLocation[];
         this.Locations = newLocations;
-        if (this.Locations != null) {
+        // An empty list leaves the selection as it is.
+        if (this.Locations != null && this.Locations.Length > 0) {
           
           //reset LocationToConnect to make sure it has latest translation
           var oldLocationToConnect = this.LocationToConnect;
           if (oldLocationToConnect != null)
           {
-            // Keeps the same country if it still exists, else falls back to the first entry; an
-            // empty array makes Locations[0] throw.
+            // Keeps the same country if it still exists, else falls back to the first entry.
             this.LocationToConnect = this.Locations.Where(location => location.CountryCode == oldLocationToConnect.CountryCode).FirstOrDefault() ?? this.Locations[0];
           }
           else
