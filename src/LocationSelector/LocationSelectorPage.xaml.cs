@@ -178,9 +178,6 @@ namespace NorvoNia.LocationSelector
             {
                 var selectedLoca = (NorvoNiaLocation)e.AddedItems[0];
                 NorvoNiaController.Instance.LocationToConnect = selectedLoca;
-                // While activated, a pick the controller took triggers a disconnect and reconnect
-                // to it; the controller's own list refreshes only change the selection.
-                if (NorvoNiaController.Instance.IsActive && object.ReferenceEquals(NorvoNiaController.Instance.LocationToConnect, selectedLoca)) NorvoNiaController.Instance.SwitchLocation(selectedLoca);
                 GoBack();
             }
         }

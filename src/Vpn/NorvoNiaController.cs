@@ -68,6 +68,10 @@ namespace NorvoNia.Vpn
 
         #region LocationToConnect
         private NorvoNia.Model.NorvoNiaLocation _locationToConnect;
+        /// <summary>
+        /// Set while the controller itself refreshes the selection from a new location list.
+        /// </summary>
+        private bool _refreshingLocations;
         public NorvoNia.Model.NorvoNiaLocation LocationToConnect
         {
             get { return _locationToConnect; }
@@ -82,6 +86,12 @@ namespace NorvoNia.Vpn
                     {
                         _locationToConnect = value;
                         OnPropertyChanged("LocationToConnect");
+                        // While activated, a new location triggers a disconnect and reconnect to
+                        // it, unless the controller's own refresh set it.
+                        if (IsActive && !_refreshingLocations)
+                        {
+                            SwitchLocation(value);
+                        }
                     }
                 }
             }
@@ -188,7 +198,15 @@ namespace NorvoNia.Vpn
                 // Matches by country code, so the selection points at the fresh object; with no
                 // match it is set to null, which the LocationToConnect setter allows only for
                 // premium users.
-                this.LocationToConnect = e.Argument.Where(location => location.CountryCode.Equals(this.LocationToConnect.CountryCode)).FirstOrDefault();
+                this._refreshingLocations = true;
+                try
+                {
+                    this.LocationToConnect = e.Argument.Where(location => location.CountryCode.Equals(this.LocationToConnect.CountryCode)).FirstOrDefault();
+                }
+                finally
+                {
+                    this._refreshingLocations = false;
+                }
             }
         }
         private void UserStatusPoller_ReceivedUserFlags(object sender, EventArgs<Api.LoginUserFlags> e)
@@ -394,6 +412,7 @@ namespace NorvoNia.Vpn
           
           //reset LocationToConnect to make sure it has latest translation
           var oldLocationToConnect = this.LocationToConnect;
+          this._refreshingLocations = true;
           if (oldLocationToConnect != null)
           {
             // Keeps the same country if it still exists, else falls back to the first entry.
@@ -403,6 +422,7 @@ namespace NorvoNia.Vpn
           {
             this.LocationToConnect = this.Locations[0];
           }
+          this._refreshingLocations = false;
         }
       }
 
