@@ -137,7 +137,7 @@ namespace NorvoNia
                     }
                     else if (response.StatusCode == HttpStatusCode.Forbidden)
                     {
-                        var data = response.Data as Dictionary<String, Object>;
+                        var data = response.Data;
 						var errors =  data["errors"] as object[];
                         errorCallback(errors);
                     }
@@ -194,8 +194,7 @@ namespace NorvoNia
                 callback(false, "no_device", null);
                 return;
             }
-			var locationUrl = "locations";
-			Instance.InvokeAsync<Dictionary<String, Object>>(locationUrl, Method.GET, null, new Dictionary<String, String>() {
+			Instance.InvokeAsync<Dictionary<String, Object>>("locations", Method.GET, null, new Dictionary<String, String>() {
                 { "auth_method", "device" },
                 { "auth_id", device["uuid"] as String },
                 { "auth_secret", device["token"] as String },
@@ -209,7 +208,7 @@ namespace NorvoNia
                     // Both 200 and 201 are treated as a successful location fetch.
                     if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
                     {
-                        var data = response.Data as Dictionary<String, Object>;
+                        var data = response.Data;
 						if (data.ContainsKey("locations")) {
 
 							var locations = FilterAndPersistLocations(data["locations"]);
@@ -277,17 +276,17 @@ namespace NorvoNia
 		{
 			// if there are some custom locations put them to list too
 			if (System.Configuration.ConfigurationManager.AppSettings["ADDITIONAL_LOCATIONS"] != null) {
-				var customLoations = System.Configuration.ConfigurationManager.AppSettings["ADDITIONAL_LOCATIONS"];
+				var customLocations = System.Configuration.ConfigurationManager.AppSettings["ADDITIONAL_LOCATIONS"];
 				var restResponse = new RestResponse ();
-				restResponse.Content = customLoations;
+				restResponse.Content = customLocations;
 				// Extra locations come from the ADDITIONAL_LOCATIONS app setting as a JSON array.
 				// They go after the server list and skip the desktop_vpn_available filter. If the
 				// array is empty or null, the list is left unchanged.
-				var customLoationslist = new JsonDeserializer ().Deserialize<List<NorvoNiaLocation>> (restResponse);
-				if (customLoationslist != null && customLoationslist.Count > 0) {
-					var listzim = locations.ToList ();
-					listzim.AddRange (customLoationslist);
-					locations = listzim.ToArray ();
+				var customLocationsList = new JsonDeserializer ().Deserialize<List<NorvoNiaLocation>> (restResponse);
+				if (customLocationsList != null && customLocationsList.Count > 0) {
+					var combinedLocations = locations.ToList ();
+					combinedLocations.AddRange (customLocationsList);
+					locations = combinedLocations.ToArray ();
 				}
 			}
 			// Whatever CastAndFilterLocations stored under "locations" is replaced here by the
@@ -322,7 +321,7 @@ namespace NorvoNia
 			Instance.InvokeAsync<List<Dictionary<String, Object>>>("products", Method.GET, null, new Dictionary<String, String>()
 			{
 				{ "locale", Util.ToShortLanguageCode(TranslationManager.Instance.CurrentLanguage)},
-				{ "country_code", Util.ToShortCountrCode(TranslationManager.Instance.CurrentLanguage)},
+				{ "country_code", Util.ToShortCountryCode(TranslationManager.Instance.CurrentLanguage)},
 				{ "store", "adyen"}
 			}, (response) =>
 			{
@@ -337,7 +336,7 @@ namespace NorvoNia
 
 		}
 		
-		 public void UpdateAccountWithPromoCampainInfo(string partnerId, Action<String, bool> callback)
+		 public void UpdateAccountWithPromoCampaignInfo(string partnerId, Action<String, bool> callback)
 		{
 			var device = LocalStorage.Instance["device"] as Dictionary<String, Object>;
             if (device == null)

@@ -502,7 +502,7 @@ namespace NorvoNia
             });
         }
 
-        private void UpdateAccountWithPromoCampainInfo(string status, bool success)
+        private void UpdateAccountWithPromoCampaignInfo(string status, bool success)
         {
             if (success)
             {
@@ -524,7 +524,7 @@ namespace NorvoNia
                 if (LocalStorage.Instance["CampaignRegistrationStatus"] as String == "NeedPartnerId" &&
                     !String.IsNullOrEmpty(ExternalSettings.Instance.PartnerId))
                 {
-                    Api.Instance.UpdateAccountWithPromoCampainInfo(ExternalSettings.Instance.PartnerId, UpdateAccountWithPromoCampainInfo);
+                    Api.Instance.UpdateAccountWithPromoCampaignInfo(ExternalSettings.Instance.PartnerId, UpdateAccountWithPromoCampaignInfo);
                 }
 
                 HideOnboardingWindow();

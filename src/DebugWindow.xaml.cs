@@ -30,12 +30,12 @@ namespace NorvoNia
 			base.OnClosed(e);
 		}
 
-		private void dailer_DialCompleted(object sender, DotRas.DialCompletedEventArgs e)
+		private void dialer_DialCompleted(object sender, DotRas.DialCompletedEventArgs e)
 		{
 			Logging.ZenDebugger.Log(e.ToString());
 		}
 
-		private void dailer_StateChanged(object sender, DotRas.StateChangedEventArgs e)
+		private void dialer_StateChanged(object sender, DotRas.StateChangedEventArgs e)
 		{
 			Logging.ZenDebugger.Log(e.State.ToString());
 		}
@@ -44,16 +44,16 @@ namespace NorvoNia
 
 		void BtnConnect_Click(object sender, RoutedEventArgs e)
 		{
-			RasDialer dailer = new RasDialer();
-			dailer.StateChanged += dailer_StateChanged;
-			dailer.DialCompleted += dailer_DialCompleted;
+			RasDialer dialer = new RasDialer();
+			dialer.StateChanged += dialer_StateChanged;
+			dialer.DialCompleted += dialer_DialCompleted;
 			// Stored credentials are not used, so the dial uses only the typed user name and
 			// password.
-			dailer.AllowUseStoredCredentials = false;
-			dailer.EntryName = VPN_NAME;
-			dailer.PhoneBookPath = RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User);
-			dailer.Credentials = new System.Net.NetworkCredential(TxtUserName.Text, TxtPassword.Password);
-			dailer.DialAsync();
+			dialer.AllowUseStoredCredentials = false;
+			dialer.EntryName = VPN_NAME;
+			dialer.PhoneBookPath = RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.User);
+			dialer.Credentials = new System.Net.NetworkCredential(TxtUserName.Text, TxtPassword.Password);
+			dialer.DialAsync();
 		}
 
 		private void BtnSave_Click(object sender, RoutedEventArgs e)

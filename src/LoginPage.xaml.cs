@@ -263,7 +263,7 @@ namespace NorvoNia
             }
         }
 
-        private void UpdateAccountWithPromoCampainInfo(String status, bool success)
+        private void UpdateAccountWithPromoCampaignInfo(String status, bool success)
         {
             if (success)
             {
@@ -295,8 +295,8 @@ namespace NorvoNia
                     !string.IsNullOrEmpty(ExternalSettings.Instance.PartnerId))
                 {
                     // The login flow does not wait for this call.
-                    Api.Instance.UpdateAccountWithPromoCampainInfo(ExternalSettings.Instance.PartnerId,
-                        UpdateAccountWithPromoCampainInfo);
+                    Api.Instance.UpdateAccountWithPromoCampaignInfo(ExternalSettings.Instance.PartnerId,
+                        UpdateAccountWithPromoCampaignInfo);
                 }
                 
                 if (userFlags.IsPremium)

@@ -112,7 +112,7 @@ namespace NorvoNia
 
             _ChangeLocationMenuItem.MenuItems.Clear();
             // One shared handler reads the location from the clicked item's Tag.
-            EventHandler handelSwitch = (sender, args) =>
+            EventHandler handleSwitch = (sender, args) =>
             {
                 NorvoNiaLocation location = (sender as System.Windows.Forms.MenuItem).Tag as NorvoNiaLocation;
                 if (location != null) {
@@ -122,7 +122,7 @@ namespace NorvoNia
             foreach (var location in _norvoNiaController.Locations) {
                 var menu = _ChangeLocationMenuItem.MenuItems.Add(location.TranslatedLocation);
                 menu.Tag = location;
-                menu.Click += handelSwitch;
+                menu.Click += handleSwitch;
             }
             RefreshLocationsState();
         }

@@ -92,7 +92,7 @@ namespace NorvoNia
             return culture.TwoLetterISOLanguageName;
         }
 
-        public static string ToShortCountrCode(CultureInfo culture)
+        public static string ToShortCountryCode(CultureInfo culture)
         {
             return new RegionInfo(culture.Name).TwoLetterISORegionName;
         }

@@ -12,16 +12,16 @@ namespace NorvoNia.DebugLog
             var jsonfy = new RestSharp.Serialization.Json.JsonSerializer();
             string json = jsonfy.Serialize(log);
 
-            string directory2 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string directory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // Names the file from the local time to the second. Two saves in the same second write
             // the same file, and the second replaces the first.
-            directory2 = Path.Combine(directory2, "NorvoNia\\DebugLogs");
-            if (!Directory.Exists(directory2))
+            directory = Path.Combine(directory, "NorvoNia\\DebugLogs");
+            if (!Directory.Exists(directory))
             {
-                Directory.CreateDirectory(directory2);
+                Directory.CreateDirectory(directory);
             }
 
-            string fileName = Path.Combine(directory2, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
+            string fileName = Path.Combine(directory, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
             using (StreamWriter sw = new StreamWriter(fileName))
             {
                 sw.Write(JsonHelper.FormatJson(json));

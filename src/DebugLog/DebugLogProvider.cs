@@ -147,7 +147,7 @@ namespace NorvoNia.DebugLog
             }
             catch
             {
-                ZenDebugger.Log(1, "info", "Ras entries could not be retrieved for debug log.");
+                ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Ras entries could not be retrieved for debug log.");
 
                 return null;
             }

@@ -122,7 +122,7 @@ namespace NorvoNia.Dependency
             }
             catch
             {
-                ZenDebugger.Log(1, "info", "Could nto set selection stat.");
+                ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Could nto set selection stat.");
             }
         }
 
@@ -142,7 +142,7 @@ namespace NorvoNia.Dependency
             }
             catch 
             {
-                ZenDebugger.Log(1, "info", "Could nto set selection stat.");
+                ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Could nto set selection stat.");
             }
         }
     }

@@ -51,7 +51,7 @@ namespace NorvoNia.Model
           // Keyed by country code, so favorites survive list refreshes; a missing entry counts as
           // false.
           object isFavorite = LocalStorage.Instance["FavoriteCountryCode_" + this.CountryCode];
-            return !ReferenceEquals(isFavorite, null) && (bool)isFavorite;
+            return isFavorite != null && (bool)isFavorite;
         }
         set
         {

@@ -67,15 +67,15 @@ namespace NorvoNia.Pollers
             //the below will override the poller interval if it's there
             if (!String.IsNullOrEmpty(ConfigurationManager.AppSettings["API_POLLER_INTERVAL"]))
             {
-                int tmp = -1;
-                // A non-numeric, zero or negative value leaves tmp at or below zero, so the
+                int intervalSeconds = -1;
+                // A non-numeric, zero or negative value leaves intervalSeconds at or below zero, so the
                 // caller's interval is kept.
-                Int32.TryParse(ConfigurationManager.AppSettings["API_POLLER_INTERVAL"], out tmp);
-                if (tmp > 0)
+                Int32.TryParse(ConfigurationManager.AppSettings["API_POLLER_INTERVAL"], out intervalSeconds);
+                if (intervalSeconds > 0)
                 {
                     // The setting is in seconds: "5" gives 5000 ms. A value above about 2,147,483
                     // overflows the int product.
-                    intervalMS = tmp * 1000;
+                    intervalMS = intervalSeconds * 1000;
                 }
             }
             //Setup timer with interval

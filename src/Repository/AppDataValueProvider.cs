@@ -81,7 +81,7 @@ namespace NorvoNia.Repository
                 File.Delete(filename);
             }
             catch {
-                ZenDebugger.Log(1, "Info", "Campaign.xml could not be deleted.");
+                ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info", "Campaign.xml could not be deleted.");
             }
         }
     }

@@ -58,7 +58,7 @@ namespace NorvoNia.Repository
             }
             catch
             {
-                ZenDebugger.Log(1, "Info", "Norvonia registry subkey could not be deleted.");
+                ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info", "Norvonia registry subkey could not be deleted.");
             }
         }
     }

@@ -28,7 +28,7 @@ namespace NorvoNia.Vpn
 				}
 				catch (Exception ex)
 				{
-					ZenDebugger.Log(1, "Info","Could not retrieve the active connection : "+ex.Message+"\n");
+					ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info","Could not retrieve the active connection : "+ex.Message+"\n");
 					return null;
 				}
 			}
@@ -184,7 +184,7 @@ namespace NorvoNia.Vpn
 				}
 				catch (Exception ex)
 				{
-					ZenDebugger.Log(1, "info", "Could not check active connection status in HasActiveConnection:"+ex.Message+"\n");
+					ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Could not check active connection status in HasActiveConnection:"+ex.Message+"\n");
 					return false;
 				}
 			}
@@ -203,7 +203,7 @@ namespace NorvoNia.Vpn
 				}
 				catch (Exception ex)
 				{
-					ZenDebugger.Log(1, "Info", "Could not check active connection status in HasOpenConnection:" + ex.Message+"\n" );
+					ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info", "Could not check active connection status in HasOpenConnection:" + ex.Message+"\n" );
 					return false;
 				}
 			}

@@ -100,7 +100,7 @@ namespace NorvoNia.Vpn
 				{
 					if (_hasInternetConnectionCandidate != value)
 					{
-						ZenDebugger.Log(1, "info", "Changing internet connectivity to " + value);
+						ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Changing internet connectivity to " + value);
 						_hasInternetConnectionCandidate = value;
 						// Example: the reported state is true and a reading of false arrives, so
 						// the 1000 ms timer starts. If true comes back within that time, the

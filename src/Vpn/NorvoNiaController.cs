@@ -8,8 +8,6 @@ using System.Windows;
 using NorvoNia.Logging;
 using NorvoNia.Model;
 using NorvoNia.ViewModel;
-using InternetConnectivityEventArgs = NorvoNia.Vpn.InternetConnectivityEventArgs;
-using VpnHealthManager = NorvoNia.Vpn.VpnHealthManager;
 using ZenDebugLevel = NorvoNia.Logging.ZenDebugger.ZenDebugLevel;
 
 namespace NorvoNia.Vpn

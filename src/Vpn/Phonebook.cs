@@ -176,7 +176,7 @@ namespace NorvoNia.Vpn
                 catch (RasException ex)
                 {
                     // A failed removal is logged and reported as false rather than thrown.
-                    ZenDebugger.Log(1, "Info", "Could not remove entry : " + ex.Message + "\n");
+                    ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info", "Could not remove entry : " + ex.Message + "\n");
                 }
             }
 

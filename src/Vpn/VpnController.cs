@@ -46,7 +46,7 @@ namespace NorvoNia.Vpn
 
             // The handlers must be wired before the status checks below, because an existing
             // connection can raise events straight away.
-            Dialer.Initialize(VPN_NAME, new EventHandler<StateChangedEventArgs>(dailer_StateChanged), new EventHandler<DialCompletedEventArgs>(dailer_DialCompleted), new EventHandler<System.IO.ErrorEventArgs>(dailer_Error), new EventHandler<RasConnectionEventArgs>(Connection_Disconnected), new EventHandler<EventArgs>(dialer_BusyChanged));
+            Dialer.Initialize(VPN_NAME, new EventHandler<StateChangedEventArgs>(dialer_StateChanged), new EventHandler<DialCompletedEventArgs>(dialer_DialCompleted), new EventHandler<System.IO.ErrorEventArgs>(dialer_Error), new EventHandler<RasConnectionEventArgs>(Connection_Disconnected), new EventHandler<EventArgs>(dialer_BusyChanged));
 
             // On startup the status is adopted from a connection that may already be active, so
             // the app reflects a VPN left up from before.
@@ -60,7 +60,7 @@ namespace NorvoNia.Vpn
                 if (Dialer.ActiveConnection.GetConnectionStatus().ConnectionState == RasConnectionState.Connected)
                 {
                     var entry = PhoneBook.FindEntry();
-                    var rasDevice = Dialer.ActiveConnection;
+                    var activeConnection = Dialer.ActiveConnection;
                     DebugLogger.Instance.ReportConnection(entry.PhoneNumber, entry.VpnStrategy.ToString(), GetCurrentLocationCountry(entry.PhoneNumber), null);
                 }
             }
@@ -91,11 +91,11 @@ namespace NorvoNia.Vpn
 
         private void ChangeStatus(ConnectionStatus newStatus)
         {
-            // PreviousStatus is read by dailer_DialCompleted to tell an external disconnect apart
+            // PreviousStatus is read by dialer_DialCompleted to tell an external disconnect apart
             // from an ordinary failure.
             PreviousStatus = ConnectionStatus;
             ConnectionStatus = newStatus;
-            ZenDebugger.Log(1, "info", string.Format("Connection status changed from {0} to {1}.", PreviousStatus.ToString(), newStatus.ToString()));
+            ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", string.Format("Connection status changed from {0} to {1}.", PreviousStatus.ToString(), newStatus.ToString()));
         }
 
         private void Connect(string host, string username, string password)
@@ -142,7 +142,7 @@ namespace NorvoNia.Vpn
                         }
                         catch (Exception ex1)
                         {
-                            ZenDebugger.Log(1, "info", "Phonebook cleanup failed: " + ex1.Message);
+                            ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Phonebook cleanup failed: " + ex1.Message);
                         }
                         ChangeStatus(ConnectionStatus.Disconnected);
                         Connect(host, username, password);   // Try again
@@ -162,10 +162,9 @@ namespace NorvoNia.Vpn
                 }
                 catch (RasException ex)
                 {
-                    int ErrorCode = ex.ErrorCode;
                     // RAS error 756 is handled by cleaning up the phonebook and redialing the last
                     // location through Reconnect.
-                    if (ErrorCode == 756)
+                    if (ex.ErrorCode == 756)
                     {
                         _fallbackToL2Tp = false;
                         try
@@ -174,7 +173,7 @@ namespace NorvoNia.Vpn
                         }
                         catch (Exception ex1)
                         {
-                            ZenDebugger.Log(1, "info", "Phonebook cleanup failed: " + ex1.Message);
+                            ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Phonebook cleanup failed: " + ex1.Message);
                         }
                         ChangeStatus(ConnectionStatus.Disconnected);
                         Reconnect();
@@ -182,7 +181,7 @@ namespace NorvoNia.Vpn
                     else
                     {
                         ChangeStatus(ConnectionStatus.Error);
-                        ZenDebugger.Log(1, "Strange", "We should never get with the app in this stage");
+                        ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Strange", "We should never get with the app in this stage");
                     }
                     DebugLogger.Instance.ReportConnection(LastUsedHost, _lastUsedProtocol.Name,
                         GetCurrentLocationCountry(LastUsedHost), "Dialing Error (NorvoNia.100) - " + ex.ErrorCode + " - " + ex.Message);
@@ -203,7 +202,7 @@ namespace NorvoNia.Vpn
                 }
                 catch (Exception ex1)
                 {
-                    ZenDebugger.Log(1, "info", "Phonebook cleanup failed: " + ex1.Message);
+                    ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "info", "Phonebook cleanup failed: " + ex1.Message);
                 }
             }
         }
@@ -222,7 +221,7 @@ namespace NorvoNia.Vpn
 
         private void dialer_BusyChanged(object sender, EventArgs e)
         {
-            ZenDebugger.Log(1, "Info", "Busy Changed - " + Dialer.IsBusy.ToString());
+            ZenDebugger.Log(ZenDebugger.ZenDebugLevel.INFO, "Info", "Busy Changed - " + Dialer.IsBusy.ToString());
             if (Dialer.IsBusy)
             {
                 // The dialer turning busy is the signal that preparation has finished and the dial
@@ -235,7 +234,7 @@ namespace NorvoNia.Vpn
         }
 
         
-        private void dailer_Error(object sender, System.IO.ErrorEventArgs e)
+        private void dialer_Error(object sender, System.IO.ErrorEventArgs e)
         {
             ZenDebugger.Log(e.ToString());
             KeenLogger.Instance.TrackEvent("error", new {e = e.ToString() });
@@ -273,7 +272,7 @@ namespace NorvoNia.Vpn
             }
         }
 
-        private void dailer_DialCompleted(object sender, DialCompletedEventArgs e)
+        private void dialer_DialCompleted(object sender, DialCompletedEventArgs e)
         {
             if (e.Connected)
             {
@@ -327,7 +326,7 @@ namespace NorvoNia.Vpn
             }
         }
 
-        private void dailer_StateChanged(object sender, StateChangedEventArgs e)
+        private void dialer_StateChanged(object sender, StateChangedEventArgs e)
         {
             RasConnectionState newState = e.State;
             switch (e.ErrorCode)
@@ -367,7 +366,7 @@ namespace NorvoNia.Vpn
         /// attempts and about 6 s of blocking. _disconnecting is reset in finally, so it is false
         /// again by the time the recursion unwinds.
         /// </summary>
-        public override void Disconnect(int retryAttemtps = 3)
+        public override void Disconnect(int retryAttempts = 3)
         {
             _disconnecting = true;
             try
@@ -387,10 +386,10 @@ namespace NorvoNia.Vpn
             }
             catch (RasException)
             {
-                if (retryAttemtps > 0)
+                if (retryAttempts > 0)
                 {
                     System.Threading.Thread.Sleep(2000);
-                    Disconnect(retryAttemtps - 1);
+                    Disconnect(retryAttempts - 1);
                 }
             }
             finally

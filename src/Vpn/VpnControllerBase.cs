@@ -40,7 +40,7 @@ namespace NorvoNia.Vpn
 
         protected virtual void OnStatusChanged(VpnStatusEventArgs e)
         {
-            // Error events reach here directly from dailer_StateChanged, so the stored status is
+            // Error events reach here directly from dialer_StateChanged, so the stored status is
             // synchronised with the event as well.
             _connectionStatus = e.Status;
             var handler = this.StatusChanged;
@@ -104,9 +104,9 @@ namespace NorvoNia.Vpn
             ConnectToLocation(LastUsedNorvoNiaLocation, LastUsedDeviceId, LastUsedToken);
         }
 
-        protected abstract void ConnectToLocation(NorvoNiaLocation location, string device, string token);
+        protected abstract void ConnectToLocation(NorvoNiaLocation location, string deviceId, string token);
 
-        public abstract void Disconnect(int retryAttemtps = 3);
+        public abstract void Disconnect(int retryAttempts = 3);
 
         public abstract VpnStatistics GetStatistics();
         public static VpnControllerBase CreateVpnController()

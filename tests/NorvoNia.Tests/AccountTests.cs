@@ -128,7 +128,7 @@ namespace NorvoNia.Tests
         {
             string email = SignUp();
 
-            Assert.True(TestData.Wait<bool>(done => Api.Instance.UpdateAccountWithPromoCampainInfo("partner-7", (message, ok) => done(ok))));
+            Assert.True(TestData.Wait<bool>(done => Api.Instance.UpdateAccountWithPromoCampaignInfo("partner-7", (message, ok) => done(ok))));
             Assert.Equal("partner-7", fixture.Server.GetUser(email)["partner_id"]);
         }
 
