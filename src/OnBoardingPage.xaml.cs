@@ -104,15 +104,15 @@ namespace NorvoNia
                 PresentationSource source = PresentationSource.FromVisual(this);
                 // Scale factors, not DPI values. 1.0 is used when no source or target exists, and
                 // at 144 DPI M11 and M22 are 1.5.
-                double dpiX = 1.0, dpiY = 1.0;
+                double scaleX = 1.0, scaleY = 1.0;
                 if (source != null)
                 {
                     CompositionTarget target = source.CompositionTarget;
                     if (target != null)
                     {
                         Matrix m = target.TransformToDevice;
-                        dpiX = m.M11;
-                        dpiY = m.M22;
+                        scaleX = m.M11;
+                        scaleY = m.M22;
                     }
                 }
 
@@ -120,7 +120,7 @@ namespace NorvoNia
                 string locale = GetLocaleOrDefault("en");
                 // Ticks gives every Reset a distinct URL. install_id must already be stored, or
                 // ToString throws. The arguments fill ONBOARDING_URL's placeholders in this order.
-                Uri url = new Uri(string.Format(Api.ONBOARDING_URL, Util.GetApplicationVersionString(), LocalStorage.Instance["install_id"].ToString(), DateTime.Now.Ticks, dpiX, dpiY, campaignName, locale));
+                Uri url = new Uri(string.Format(Api.ONBOARDING_URL, Util.GetApplicationVersionString(), LocalStorage.Instance["install_id"].ToString(), DateTime.Now.Ticks, scaleX, scaleY, campaignName, locale));
 
                 // Written only when a campaign is set and no status exists yet, so an earlier
                 // status is never overwritten.

@@ -118,10 +118,10 @@ namespace NorvoNia
         /// Handler for notify:setDidPresentOnboarding event - signals that the
         /// user has seen the onboarding story.
         /// </summary>
-        private string OnSetDidPresentOnboarding(bool flag)
+        private string OnSetDidPresentOnboarding(bool didPresentOnboarding)
         {
             if (this.SetDidPresentOnboarding != null)
-                this.SetDidPresentOnboarding(this, new EventArgs<bool>(flag));
+                this.SetDidPresentOnboarding(this, new EventArgs<bool>(didPresentOnboarding));
             return "ok";
         }
 

@@ -49,7 +49,7 @@ namespace NorvoNia.Crm
 
             // A missing controller counts as not connected.
             bool isConnected = NorvoNiaController.Instance != null && NorvoNiaController.Instance.CurrentStatus == ConnectionStatus.Connected;
-            string userAgent = string.Format("NorvoNia-WindowsClient/{0} {1};{2}.NET CLR {3};NorvoNia GmbH; http://www.norvonia.example/)", new object[] { Util.GetApplicationVersionString(), Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "x64;" : string.Empty, Environment.Version });
+            string userAgent = string.Format("NorvoNia-WindowsClient/{0} {1};{2}.NET CLR {3};NorvoNia GmbH; http://www.norvonia.example/)", Util.GetApplicationVersionString(), Environment.OSVersion.ToString(), Environment.Is64BitOperatingSystem ? "x64;" : string.Empty, Environment.Version);
             // The user entries country_code, is_premium, is_verified, is_anonymous, account_type
             // and id must be present and non-null, or this throws before any request. Lowercasing
             // turns a bool's "True" into "true".

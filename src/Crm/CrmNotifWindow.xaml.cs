@@ -89,7 +89,7 @@ namespace NorvoNia.Crm
                     {
                         desktopWorkingArea = SystemParameters.WorkArea;
                         AdjustWindow();
-                    }), new object[] { });
+                    }));
                 }, 200);
             };
         }

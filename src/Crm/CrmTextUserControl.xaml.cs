@@ -160,9 +160,9 @@ namespace NorvoNia.Crm
                     if (match.Groups.Count == 3)
                     {
                         // The tag name is matched in any case, but a link target keeps its case.
-                        string rawTag = match.Groups[1].Value.ToString().Trim();
+                        string rawTag = match.Groups[1].Value.Trim();
                         string tag = rawTag.ToLower();
-                        string txt = match.Groups[2].Value.ToString();
+                        string txt = match.Groups[2].Value;
 
                         Uri imageUri;
                         // The source must be an absolute URI; a relative or malformed one is
@@ -277,10 +277,10 @@ namespace NorvoNia.Crm
 
             if(sender is Image)
             {
-                var run = sender as Image;
+                var image = sender as Image;
                 if (this.ItemClicked != null)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() => this.ItemClicked.Invoke(this, new ItemClickedEventArgs(null, null, run.Tag != null ? run.Tag.ToString() : null))));
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() => this.ItemClicked.Invoke(this, new ItemClickedEventArgs(null, null, image.Tag != null ? image.Tag.ToString() : null))));
                     e.Handled = true;
                 }
             }

@@ -76,7 +76,7 @@ namespace NorvoNia.LocationSelector
             // from counting as a user pick.
             filterDisabled = true;
             var now = DateTime.Now;
-            Locations = Locations = new ObservableCollection<NorvoNiaLocation>(GetLocations());
+            Locations = new ObservableCollection<NorvoNiaLocation>(GetLocations());
             MarkLastFavoriteLocation();
             lvLocations.ItemsSource = Locations;
             lvLocations.SelectedItem = NorvoNiaController.Instance.LocationToConnect;
@@ -142,10 +142,10 @@ namespace NorvoNia.LocationSelector
             var l = (((StackPanel)sender).DataContext as NorvoNiaLocation);
             // The item's index in the re-sorted list, after the favourite change, is the row to
             // animate to.
-            var fromIndex = GetLocations().IndexOf(l);
+            var toIndex = GetLocations().IndexOf(l);
             // Blocks further clicks until MoveItem reaches its target.
             lvLocations.IsHitTestVisible = false;
-            MoveItem(l, fromIndex, 50);
+            MoveItem(l, toIndex, 50);
 
             // Keeps the click from also selecting the row, which would set the target and close
             // the list.
@@ -157,9 +157,9 @@ namespace NorvoNia.LocationSelector
             (((StackPanel)sender).DataContext as NorvoNiaLocation).IsFavorite = false;
 
             var l = (((StackPanel)sender).DataContext as NorvoNiaLocation);
-            var fromIndex = GetLocations().IndexOf(l);
+            var toIndex = GetLocations().IndexOf(l);
             lvLocations.IsHitTestVisible = false;
-            MoveItem(l, fromIndex, 50);
+            MoveItem(l, toIndex, 50);
             e.Handled = true;
         }
 
@@ -176,8 +176,8 @@ namespace NorvoNia.LocationSelector
             // and closes the list.
             if (e.AddedItems != null && e.AddedItems.Count == 1)
             {
-                var selectedLoca = (NorvoNiaLocation)e.AddedItems[0];
-                NorvoNiaController.Instance.LocationToConnect = selectedLoca;
+                var selectedLocation = (NorvoNiaLocation)e.AddedItems[0];
+                NorvoNiaController.Instance.LocationToConnect = selectedLocation;
                 GoBack();
             }
         }

@@ -28,7 +28,7 @@ namespace NorvoNia.Onboarding
         /// Holds the storyboards in the order they were begun. Back removes the most recent one,
         /// which returns its frame, check mark and line to their XAML values.
         /// </summary>
-        private Stack storyBoardQueue = new Stack();
+        private Stack storyBoardStack = new Stack();
 
         private Storyboard _switchToSignInPage;
         private Storyboard _switchToEmailVerificationPage;
@@ -117,7 +117,7 @@ namespace NorvoNia.Onboarding
                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                {
                     ResetPopup();
-                    storyBoardQueue.Push(_switchToSignInPage);
+                    storyBoardStack.Push(_switchToSignInPage);
                     _switchToSignInPage.Begin();
                 }));
             };
@@ -132,7 +132,7 @@ namespace NorvoNia.Onboarding
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     ResetPopup();
-                    storyBoardQueue.Push(_switchToEmailVerificationPage);
+                    storyBoardStack.Push(_switchToEmailVerificationPage);
                     _switchToEmailVerificationPage.Begin();
                 }));
             };
@@ -141,7 +141,7 @@ namespace NorvoNia.Onboarding
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     ResetPopup();
-                    storyBoardQueue.Push(_switchToStartTrialPage);
+                    storyBoardStack.Push(_switchToStartTrialPage);
                     _switchToStartTrialPage.Begin();
                 }));
             };
@@ -173,10 +173,10 @@ namespace NorvoNia.Onboarding
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             // Back on an empty stack does nothing, which keeps the landing page as the floor.
-            if (storyBoardQueue != null && storyBoardQueue.Count > 0)
+            if (storyBoardStack != null && storyBoardStack.Count > 0)
             {
                 ResetPopup();
-                var storyboard = (Storyboard)storyBoardQueue.Pop();
+                var storyboard = (Storyboard)storyBoardStack.Pop();
                 // Leaving the verification page stops its polling; moving forward again restarts it.
                 if (storyboard == _switchToEmailVerificationPage)
                     _emailVerificationPage.StopPolling();

@@ -99,7 +99,7 @@ namespace NorvoNia.Crm.Models
         public System.Timers.Timer _CrmItemsListConsumer = new System.Timers.Timer(_CrmItemsListConsumerInterval);
 
 
-        System.Timers.Timer _crmPolTimer = new System.Timers.Timer();
+        System.Timers.Timer _crmPollTimer = new System.Timers.Timer();
 
         /// <summary>
         /// Defaults are 90 minutes for polling and 10 minutes for the consumer; InitCrmPoller may
@@ -107,7 +107,7 @@ namespace NorvoNia.Crm.Models
         /// </summary>
         private Crm()
         {
-            _crmPolTimer.Interval = 1000 * 60 * 90; // 90 minutes
+            _crmPollTimer.Interval = 1000 * 60 * 90; // 90 minutes
             _CrmItemsListConsumer.Interval = _CrmItemsListConsumerInterval;
         }
 
@@ -147,7 +147,7 @@ namespace NorvoNia.Crm.Models
             {
                 int interval = -1;
                 Int32.TryParse(System.Configuration.ConfigurationManager.AppSettings["CRM_API_INTERVAL"], out interval);
-                if (interval > 0) _crmPolTimer.Interval = interval * 1000;
+                if (interval > 0) _crmPollTimer.Interval = interval * 1000;
             }
 
             if (!String.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["CRM_CONSUMER_INTERVAL"]))
@@ -160,9 +160,9 @@ namespace NorvoNia.Crm.Models
             // Polling starts here but the consumer is only started after the first response
             // arrives in UpdateCrmItems.
             // Detaching first keeps a Start after Stop from attaching the timer handlers twice.
-            _crmPolTimer.Elapsed -= _crmPolTimer_Elapsed;
-            _crmPolTimer.Elapsed += _crmPolTimer_Elapsed;
-            _crmPolTimer.Start();
+            _crmPollTimer.Elapsed -= _crmPollTimer_Elapsed;
+            _crmPollTimer.Elapsed += _crmPollTimer_Elapsed;
+            _crmPollTimer.Start();
 
             _CrmItemsListConsumer.Elapsed -= _CrmItemsQueueConsumer_Elapsed;
             _CrmItemsListConsumer.Elapsed += _CrmItemsQueueConsumer_Elapsed;
@@ -219,11 +219,9 @@ namespace NorvoNia.Crm.Models
                     // find the LAST NEW ITEM - based on a start date
                     Notification lastNotification = GetCrmResponseArray(data, "notification").Select(a => (Notification)new Notification().LoadFrom(a)).ToList().Max();
                     // find the LAST NEW ITEM - based on a start date
-                    List<PopUp> popupList = GetCrmResponseArray(data, "popUp").Select(a => (PopUp)new PopUp().LoadFrom(a)).ToList();
-
                     // Max compares by StartDate, so the newest item of each kind wins; an empty
                     // list gives null.
-                    PopUp latestPopup = popupList.Max();
+                    PopUp latestPopup = GetCrmResponseArray(data, "popUp").Select(a => (PopUp)new PopUp().LoadFrom(a)).ToList().Max();
 
                     // find the LAST NEW ITEM - based on a start date
                     TabSpawn lastTabSpawn = GetCrmResponseArray(data, "tabSpawn").Select(a => (TabSpawn)new TabSpawn().LoadFrom(a)).ToList().Max();
@@ -309,7 +307,7 @@ namespace NorvoNia.Crm.Models
                 }
             });
         }
-        private void _crmPolTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void _crmPollTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // called on timer elapse NOT the first call
             UpdateCrmItems();
@@ -416,7 +414,7 @@ namespace NorvoNia.Crm.Models
         public void Stop()
         {
             _CrmItemsListConsumer.Stop();
-            _crmPolTimer.Stop();
+            _crmPollTimer.Stop();
             // Setting null always clears and notifies, since setters only skip dismissed or equal
             // non-null values.
             TabSpawn = null;

@@ -130,7 +130,7 @@ namespace NorvoNia.Crm.Models
                     return null;
                 }
             }
-            if (cur != null && cur != null && cur.ContainsKey(keys[keys.Length - 1]))
+            if (cur != null && cur.ContainsKey(keys[keys.Length - 1]))
             {
                 return cur[keys[keys.Length - 1]];
     }
@@ -161,7 +161,7 @@ namespace NorvoNia.Crm.Models
                     return defaultValue;
                 }
             }
-            if (cur != null && cur != null && cur.ContainsKey(keys[keys.Length - 1]))
+            if (cur != null && cur.ContainsKey(keys[keys.Length - 1]))
             {
                 // try to convert the value and if convertor is provided -> use it
                 object val = cur[keys[keys.Length - 1]];

@@ -25,14 +25,14 @@ namespace NorvoNia.Crm.Models
 
             if(obj is Notification)
             {
-                var newsObj = (Notification) obj;
+                var other = (Notification) obj;
 
-                return (newsObj.StartDate == this.StartDate) &&
-                       (newsObj.EndDate == this.EndDate) &&
-                       (newsObj.Title == this.Title) &&
-                       (newsObj.Url == this.Url) &&
-                       (newsObj.Id == this.Id) &&
-                       (newsObj.Text == this.Text);
+                return (other.StartDate == this.StartDate) &&
+                       (other.EndDate == this.EndDate) &&
+                       (other.Title == this.Title) &&
+                       (other.Url == this.Url) &&
+                       (other.Id == this.Id) &&
+                       (other.Text == this.Text);
             }
 
             return false;

@@ -43,16 +43,16 @@ namespace NorvoNia.Crm.Models
 
             if(obj is PopUp)
             {
-                var newsObj = (PopUp) obj;
+                var other = (PopUp) obj;
 
-                return (newsObj.StartDate == this.StartDate) &&
-                       (newsObj.EndDate == this.EndDate) &&
-                       (newsObj.Id == this.Id) &&
-                       (newsObj.Headline == this.Headline) &&
-                       (newsObj.Description == this.Description) &&
-                       (newsObj.ImageUrl == this.ImageUrl) &&
-                       (newsObj.ActionUrl == this.ActionUrl) &&
-                       (newsObj.ActionLabel == this.ActionLabel);
+                return (other.StartDate == this.StartDate) &&
+                       (other.EndDate == this.EndDate) &&
+                       (other.Id == this.Id) &&
+                       (other.Headline == this.Headline) &&
+                       (other.Description == this.Description) &&
+                       (other.ImageUrl == this.ImageUrl) &&
+                       (other.ActionUrl == this.ActionUrl) &&
+                       (other.ActionLabel == this.ActionLabel);
             }
 
             return false;
