@@ -305,9 +305,9 @@ namespace NorvoNia
         {
             if (LocalStorage.Instance["TriedToSwitch"] != null)
             {
-                var spam = (DateTime)LocalStorage.Instance["TriedToSwitch"];
+                var lastSwitchAttempt = (DateTime)LocalStorage.Instance["TriedToSwitch"];
 
-                if ((DateTime.Now - spam).TotalMilliseconds > TimeSpan.FromMinutes(2).TotalMilliseconds)
+                if ((DateTime.Now - lastSwitchAttempt).TotalMilliseconds > TimeSpan.FromMinutes(2).TotalMilliseconds)
                 {
                     MessageBox.Show("Norvonia failed to update to a new version. Please uninstall Norvonia from Control Panel, and reinstall it from the following url : " + squirrelAppUrl,
                         "Notification",
@@ -328,8 +328,8 @@ namespace NorvoNia
             if (!NorvoNia.SystemStatus.Utils.HasNet45Installed())
             {
                 MessageBox.Show("NorvoNia requires you to install .NET Framework 4.5.", ".Net Framework 4.5", MessageBoxButton.OK);
-                var netFramworkInstallProcess = Process.Start(Path.Combine(thisAppDir, "dotNetFx45_Full_setup.exe"));
-                netFramworkInstallProcess.WaitForExit();
+                var netFrameworkInstallProcess = Process.Start(Path.Combine(thisAppDir, "dotNetFx45_Full_setup.exe"));
+                netFrameworkInstallProcess.WaitForExit();
             }
 
             if (!NorvoNia.SystemStatus.Utils.HasNet45Installed())
@@ -377,7 +377,7 @@ namespace NorvoNia
             }
             catch { }
 
-            string unitstallerPath = Path.Combine(thisAppDir, "ClickOnceUninstaller.exe");
+            string uninstallerPath = Path.Combine(thisAppDir, "ClickOnceUninstaller.exe");
 
             // create batch file that waits for the current process to end, and replaces the current process, runs the squirrel app, then deletes itself.
             string batchPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SquirrelSwitch.bat");
@@ -392,7 +392,7 @@ namespace NorvoNia
             sw.WriteLine(")");
 
             sw.WriteLine(String.Format("ren \"{0}\"  \"{1}\"", currentApplicationLocation, Path.GetFileName(Name_Ext)));
-            sw.WriteLine(String.Format("\"{0}\" {1}", unitstallerPath, "\"NorvoNia\""));
+            sw.WriteLine(String.Format("\"{0}\" {1}", uninstallerPath, "\"NorvoNia\""));
 
             sw.WriteLine("if errorlevel 1 (");
             sw.WriteLine("goto :clearme");

@@ -307,7 +307,7 @@ namespace NorvoNia
         {
             RemoveAnimations();
             _switchToSettingPage.Begin();
-            (SettingFrame.Content as SettingPage).LoadSetings();
+            (SettingFrame.Content as SettingPage).LoadSettings();
 
             AppWindowState = AppWindowStates.SETTINGS;
         }

@@ -76,7 +76,7 @@ namespace NorvoNia
 
             // Polls the account every 3000 ms while an unverified user waits. It is started only
             // from the ActivateTrial branch of LogIn_Callback.
-            _userStatusPoller = new UserStatusPoller(3000);
+            _userStatusPoller = new UserStatusPoller(Api.POLL_USER_INTERVAL);
             _userStatusPoller.ReceivedUserFlags += UserStatusPoller_ReceivedUserFlags;
             _userStatusPoller.PropertyChanged += UserStatusPoller_PropertyChanged;
             // end initial state

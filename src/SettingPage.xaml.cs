@@ -54,7 +54,7 @@ namespace NorvoNia
             };
 
             // Uses _switchToLanguageSelectorPage, so it must follow the FindResource calls above.
-            LoadSetings();
+            LoadSettings();
 
 
             VersionTextBox.Text = Util.GetApplicationVersionString();
@@ -72,7 +72,7 @@ namespace NorvoNia
         /// and saves storage again and, for autostart, calls ToggleAutoStart. A missing or non-bool
         /// entry gives null, which runs neither handler.
         /// </summary>
-        public void LoadSetings()
+        public void LoadSettings()
         {
             this.EverSecure.IsChecked = LocalStorage.Instance["everSecure"] as Boolean?;
             this.AutoStart.IsChecked = LocalStorage.Instance["autoStart"] as Boolean?;

@@ -41,13 +41,13 @@ namespace NorvoNia.Dependency
             // example, 20-pixel rows with a limit of 8 give a height of 160.
             comboBox.Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(delegate
             {
-                var containerFromIndex = comboBox.ItemContainerGenerator.ContainerFromIndex(0) as UIElement;
-                if (containerFromIndex != null)
+                var firstItemContainer = comboBox.ItemContainerGenerator.ContainerFromIndex(0) as UIElement;
+                if (firstItemContainer != null)
                 {
                     // An empty list or an unmeasured first item leaves MaxDropDownHeight
                     // unchanged.
-                    if (containerFromIndex.RenderSize.Height > 0)
-                        comboBox.MaxDropDownHeight = containerFromIndex.RenderSize.Height * GetMaxDropDownItems(comboBox);
+                    if (firstItemContainer.RenderSize.Height > 0)
+                        comboBox.MaxDropDownHeight = firstItemContainer.RenderSize.Height * GetMaxDropDownItems(comboBox);
                 }
             }));
         }
